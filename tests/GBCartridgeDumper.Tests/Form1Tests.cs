@@ -67,7 +67,7 @@ namespace GBCartridgeDumper.Tests
         [InlineData(0x01, "Maker Code: [0x01] Nintendo")]
         public void LeggiInfo_PrintsTheHeader(int oldMaker, string makerLine)
         {
-            using (new Reader(Reader.Cartridge(MBC5RamBattery, 1, 3, "TESTCART", oldMaker)))
+            using (new Reader(Reader.Cartridge(MBC5RamBattery, 1, 3, oldMaker)))
             using (Form1 form = Open())
             {
                 Connect(form);

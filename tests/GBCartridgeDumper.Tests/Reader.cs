@@ -41,7 +41,7 @@ namespace GBCartridgeDumper.Tests
         /// <summary>
         /// A cartridge image: the header fields the tests read, the rest a pattern that differs from bank to bank.
         /// </summary>
-        public static byte[] Cartridge(int cassetteType, int romSize, int ramSize, string title = "TESTCART", int oldMaker = 0x33, string newMaker = "A4")
+        public static byte[] Cartridge(int cassetteType, int romSize, int ramSize, int oldMaker = 0x33)
         {
             byte[] image = new byte[0x8000 << romSize];
             for (int i = 0; i < image.Length; i++)
@@ -49,15 +49,14 @@ namespace GBCartridgeDumper.Tests
                 image[i] = (byte)(i * 7 + (i / 0x4000) * 13);
             }
             Array.Clear(image, 0x134, 0x1C);
-            Encoding.ASCII.GetBytes(title).CopyTo(image, 0x134);
+            Encoding.ASCII.GetBytes("TESTCART").CopyTo(image, 0x134);
             Encoding.ASCII.GetBytes("TEST").CopyTo(image, 0x13F);
             image[0x143] = 0xC0;
-            Encoding.ASCII.GetBytes(newMaker).CopyTo(image, 0x144);
+            Encoding.ASCII.GetBytes("A4").CopyTo(image, 0x144);
             image[0x146] = 0x03;
             image[0x147] = (byte)cassetteType;
             image[0x148] = (byte)romSize;
             image[0x149] = (byte)ramSize;
-            image[0x14A] = 0x00;
             image[0x14B] = (byte)oldMaker;
             image[0x14C] = 0x02;
             return image;
