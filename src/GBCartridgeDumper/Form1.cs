@@ -30,6 +30,7 @@ namespace GBCartridgeDumper
             this._serialPort.StopBits = StopBits.One;
             this._serialPort.PortName = "COM5";
             this._serialPort.DtrEnable = false;
+            this._serialPort.ReadTimeout = 5000;
 
             string[] ports = SerialPort.GetPortNames();
 
@@ -530,31 +531,28 @@ namespace GBCartridgeDumper
 
         public void DumpBank(Int32 bank, List<byte> datas)
         {
-            try
+            this._serialPort.Write("DUMPROMBANK=" + bank + "\r");
+
+            byte[] bufferLength = new byte[16384];
+            Int32 readLength = 0;
+            int endWaitTime = Environment.TickCount + 5000;
+            while (Environment.TickCount < endWaitTime)
             {
-                this._serialPort.Write("DUMPROMBANK=" + bank + "\r");
-
-                byte[] bufferLength = new byte[16384];
-                Int32 readLength = 0;
-                for (; ;)
+                Int32 bytesRead = this._serialPort.BytesToRead;
+                if (bytesRead > 0)
                 {
-                    Int32 bytesRead = this._serialPort.BytesToRead;
-                    if (bytesRead > 0)
-                    {
-                        this._serialPort.Read(bufferLength, readLength, bytesRead);
-                        readLength += bytesRead;
-                    }
+                    this._serialPort.Read(bufferLength, readLength, bytesRead);
+                    readLength += bytesRead;
+                    endWaitTime = Environment.TickCount + 5000;
+                }
 
-                    if(readLength == 16384)
-                    {
-                        datas.AddRange(bufferLength);
-                        break;
-                    }
+                if(readLength == 16384)
+                {
+                    datas.AddRange(bufferLength);
+                    return;
                 }
             }
-            catch
-            {
-            }
+            throw new TimeoutException();
         }
 
         private short LeggiRAMBanks()
@@ -591,68 +589,54 @@ namespace GBCartridgeDumper
         public void DumpRAMBank(Int32 bank, List<byte> datas)
         {
             string response = "";
-            try
+            this._serialPort.Write("DUMPRAMBANK=" + bank + "\r");
+            for (; ;)
             {
-                this._serialPort.Write("DUMPRAMBANK=" + bank + "\r");
-                for (; ;)
+                response = this._serialPort.ReadLine();
+
+                if (response != "")
                 {
-                    response = this._serialPort.ReadLine();
-
-                    if (response != "")
+                    if (response.Trim('\r') == "+++")
                     {
-                        if (response.Trim('\r') == "+++")
-                        {
-                            break;
-                        }
-                        else
-                        {
-                            byte ret = 0;
-                            if (byte.TryParse(response.Trim('\r'), out ret))
-                            {
-                                datas.Add(ret);
-                            }
-                        }
-                        response = "";
+                        break;
                     }
+                    else
+                    {
+                        byte ret = 0;
+                        if (byte.TryParse(response.Trim('\r'), out ret))
+                        {
+                            datas.Add(ret);
+                        }
+                    }
+                    response = "";
                 }
-            }
-            catch
-            {
-
             }
         }
 
         public void DumpRAMMBC2(List<byte> datas)
         {
             string response = "";
-            try
+            this._serialPort.Write("DUMPRAMMBC2=1\r");
+            for (; ; )
             {
-                this._serialPort.Write("DUMPRAMMBC2=1\r");
-                for (; ; )
+                response = this._serialPort.ReadLine();
+
+                if (response != "")
                 {
-                    response = this._serialPort.ReadLine();
-
-                    if (response != "")
+                    if (response.Trim('\r') == "+++")
                     {
-                        if (response.Trim('\r') == "+++")
-                        {
-                            break;
-                        }
-                        else
-                        {
-                            byte ret = 0;
-                            if (byte.TryParse(response.Trim('\r'), out ret))
-                            {
-                                datas.Add(ret);
-                            }
-                        }
-                        response = "";
+                        break;
                     }
+                    else
+                    {
+                        byte ret = 0;
+                        if (byte.TryParse(response.Trim('\r'), out ret))
+                        {
+                            datas.Add(ret);
+                        }
+                    }
+                    response = "";
                 }
-            }
-            catch
-            {
-
             }
         }
 

@@ -137,6 +137,23 @@ namespace GBCartridgeDumper.Tests
             }
         }
 
+        [Theory]
+        [InlineData("bDump", MBC5RamBattery, 3, "Salvataggio ROM terminato")]
+        [InlineData("bRAMDump", MBC5RamBattery, 3, "Salvataggio RAM terminato")]
+        [InlineData("bRAMDump", MBC2Battery, 0, "Salvataggio RAM terminato")]
+        public void SalvaROMAndRAM_SaveNothingWhenTheReaderStopsAnswering(string button, int cassetteType, int ramSize, string finished)
+        {
+            using (Reader reader = new Reader(Reader.Cartridge(cassetteType, 1, ramSize)))
+            using (Form1 form = Open())
+            {
+                Connect(form);
+                string path = NewPath(".bin");
+                Click(form, button, path, reader.Pause);
+                Assert.False(File.Exists(path));
+                Assert.DoesNotContain(finished, Get<TextBox>(form, "tBInfo").Text);
+            }
+        }
+
         [Fact]
         public void ScriviRAM_WritesWhatSalvaRAMReadsBack()
         {
@@ -183,8 +200,9 @@ namespace GBCartridgeDumper.Tests
         /// <summary>
         /// Clicks the button and answers what it opens: a file dialog gets the file name and is accepted,
         /// a message box is closed. Returns the captions of the message boxes.
+        /// beforeAccept, where given, runs while the file dialog is open, after what the click reads before it.
         /// </summary>
-        private static List<string> Click(Form1 form, string button, string fileName)
+        private static List<string> Click(Form1 form, string button, string fileName, Action beforeAccept = null)
         {
             List<string> messageBoxes = new List<string>();
             using (Timer timer = new Timer())
@@ -197,6 +215,7 @@ namespace GBCartridgeDumper.Tests
                         ComboBox name = dialog.Controls.OfType<ComboBox>().FirstOrDefault(box => box.GetType() == typeof(ComboBox) && box.DropDownStyle == ComboBoxStyle.DropDown);
                         if (name != null)
                         {
+                            beforeAccept?.Invoke();
                             name.Text = fileName;
                             dialog.AcceptButton.PerformClick();
                         }
