@@ -24,7 +24,7 @@ namespace GBCartridgeDumper
 
             this._serialPort = new SerialPort();
 
-            this._serialPort.BaudRate = 0x7a120;
+            this._serialPort.BaudRate = 500000;
             this._serialPort.DataBits = 8;
             this._serialPort.Parity = Parity.None;
             this._serialPort.StopBits = StopBits.One;
