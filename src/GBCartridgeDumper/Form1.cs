@@ -533,7 +533,7 @@ namespace GBCartridgeDumper
         {
             this._serialPort.Write("DUMPROMBANK=" + bank + "\r");
 
-            byte[] bufferLength = new byte[16384];
+            byte[] bankBuffer = new byte[16384];
             Int32 readLength = 0;
             int endWaitTime = Environment.TickCount + 5000;
             while (Environment.TickCount < endWaitTime)
@@ -541,14 +541,14 @@ namespace GBCartridgeDumper
                 Int32 bytesRead = this._serialPort.BytesToRead;
                 if (bytesRead > 0)
                 {
-                    this._serialPort.Read(bufferLength, readLength, bytesRead);
+                    this._serialPort.Read(bankBuffer, readLength, bytesRead);
                     readLength += bytesRead;
                     endWaitTime = Environment.TickCount + 5000;
                 }
 
                 if(readLength == 16384)
                 {
-                    datas.AddRange(bufferLength);
+                    datas.AddRange(bankBuffer);
                     return;
                 }
             }
